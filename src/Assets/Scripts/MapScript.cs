@@ -139,7 +139,7 @@ public class MapScript : MonoBehaviour
     {
         Debug.Log("Opening Shop Tab");
         if (shopTab != null) return;
-        shopTab = CreateTab(shopTabPath, "Shop", "ShopTab");
+        GetComponent<ShopScript>().OpenShopTab();
     }
 
     private void OpenNPCTab()

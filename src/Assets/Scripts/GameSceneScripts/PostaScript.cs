@@ -69,6 +69,7 @@ public class PostaScript : MonoBehaviour
 
         if (success && postalar != null)
         {
+            postaScroll.Clear();
             foreach (var posta in postalar)
             {
                 VisualElement postaElement = CreatePostaElement(posta);

@@ -104,6 +104,8 @@ public class VotingManager : MonoBehaviour
             else
             {
                 optionTexts[i].style.display = DisplayStyle.Flex;
+                int optionIndex = i;
+                optionTexts[i].RegisterCallback<ClickEvent>(evt => CastVote(optionIndex));
             }
             
             valueTexts[i] = voteTab.Q<Label>($"value-text-{i + 1}");
@@ -322,14 +324,15 @@ public class VotingManager : MonoBehaviour
                     try
                     {
                         // Soru metnini yükle
-                        string voteText = task.Result.Child("voteText").Value?.ToString();
+                        var questionSnapshot = task.Result.Child("questions/" + task.Result.Child("currentQuestionId").Value);
+                        string voteText = questionSnapshot.Child("voteText").Value?.ToString();
                         if (!string.IsNullOrEmpty(voteText) && questionInput != null)
                         {
                             questionInput.value = voteText;
                         }
 
                         // Seçenekleri yükle
-                        var optionsSnapshot = task.Result.Child("options");
+                        var optionsSnapshot = questionSnapshot.Child("options");
                         if (optionsSnapshot.Exists)
                         {
                             for (int i = 0; i < 4; i++)
