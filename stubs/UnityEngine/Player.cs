@@ -218,7 +218,16 @@ namespace UnityEngine
 
         internal static void Resume(MonoBehaviour owner, IEnumerator routine)
         {
-            if (owner != null && owner.gameObject.activeInHierarchy && OnMain(routine.MoveNext))
+            bool running = false;
+            try
+            {
+                running = owner != null && owner.gameObject.activeInHierarchy && OnMain(routine.MoveNext);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
+            if (running)
             {
                 float wait = routine.Current is WaitForSeconds delay ? delay.seconds : 0f;
                 routines.Add((owner, routine, Time.time + wait));

@@ -74,7 +74,7 @@ public class DesktopTests : GameTest
         Player.Click("Tamam");
         UntilShown($"Para: {100 - price} Altın");
         Player.Click("Inventory");
-        Until(() => Count($"\"{name}\"") > (name == "Can İksiri" ? 1 : 0));
+        Until(() => Count($"\"{name}\"") == (name == "Can İksiri" || name == "Deri Kask" ? 2 : 1));
     }
 
     [Fact]
