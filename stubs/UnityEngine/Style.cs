@@ -20,8 +20,7 @@ namespace UnityEngine.UIElements
 
     public enum LengthUnit
     {
-        Pixel,
-        Percent
+        Pixel
     }
 
     public struct Length
