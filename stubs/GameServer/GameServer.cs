@@ -62,6 +62,7 @@ public static class GameServer
         new Item { esya_id = 8, esya_adi = "Kadim Taç", esya_turu = "kask", nadirlik = "ESATIRI", seviye_gereksinimi = 8, aciklama = "Eski bir kralın tacı.", can_bonusu = 50, mana_bonusu = 50, zeka_bonusu = 8, fiyat = 500 }
     };
 
+    private static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
     private static readonly string[] slotNames = { "kask", "zırh", "silah", "bot" };
     private static readonly List<Character> characters = new List<Character>();
     private static int nextMailId = 1;
@@ -99,7 +100,7 @@ public static class GameServer
             context.Response.StatusCode = 404;
             return;
         }
-        await context.Response.WriteAsJsonAsync(answer, answer.GetType(), new JsonSerializerOptions { IncludeFields = true });
+        await context.Response.WriteAsJsonAsync(answer, answer.GetType(), json);
     }
 
     private static object Answer(string file, string method, Func<string, string> arg)

@@ -148,8 +148,7 @@ namespace UnityEngine
             {
                 throw new InvalidOperationException("Etkin değil: " + what);
             }
-            Rect box = element.worldBound;
-            var centre = new Vector2(box.x + box.width / 2, box.y + box.height / 2);
+            Vector2 centre = Centre(element);
             OnMain(() =>
             {
                 element.Dispatch(new PointerDownEvent { position = centre });
@@ -182,8 +181,7 @@ namespace UnityEngine
         public static void Drag(string what, float dx, float dy)
         {
             VisualElement element = Find(what);
-            Rect box = element.worldBound;
-            var start = new Vector2(box.x + box.width / 2, box.y + box.height / 2);
+            Vector2 start = Centre(element);
             var end = new Vector2(start.x + dx, start.y + dy);
             OnMain(() =>
             {
@@ -305,6 +303,12 @@ namespace UnityEngine
         private static VisualElement Root()
         {
             return Object.FindFirstObjectByType<UIDocument>()?.rootVisualElement;
+        }
+
+        private static Vector2 Centre(VisualElement element)
+        {
+            Rect box = element.worldBound;
+            return new Vector2(box.x + box.width / 2, box.y + box.height / 2);
         }
 
         private static VisualElement Captured(VisualElement element)

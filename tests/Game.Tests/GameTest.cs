@@ -39,11 +39,6 @@ public abstract class GameTest : IDisposable
         Until(() => Screen.Contains(text));
     }
 
-    protected static string Text(string name)
-    {
-        return Root.Q<TextElement>(name)?.text;
-    }
-
     protected static void Fill(string username, string password)
     {
         Player.Type("kAdiInput", username);
