@@ -112,6 +112,8 @@ public class EquipmentScript : MonoBehaviour
 
     private void AddSlotStyles()
     {
+        if (equipmentTab == null) return;
+
         var slotsContainer = equipmentTab.Q<VisualElement>("equipment-slots");
 
         foreach (var slot in slotsContainer.Children())

@@ -139,6 +139,7 @@ public class GirisYapScript : MonoBehaviour
         if (girisYapButton != null)
             girisYapButton.clicked += HandleGirisYap;
 
+        sifreGizli = true;
         if (sifreInput != null)
             sifreInput.isPasswordField = true;
     }

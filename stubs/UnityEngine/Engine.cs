@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.UIElements;
@@ -144,7 +145,11 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
+        private static readonly JsonSerializerOptions options = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            Converters = { new NullAsZero() }
+        };
 
         public static string ToJson(object obj)
         {
@@ -154,6 +159,22 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             return JsonSerializer.Deserialize<T>(json, options);
+        }
+
+        // As Unity's, a null read into an int field leaves it 0.
+        private sealed class NullAsZero : JsonConverter<int>
+        {
+            public override bool HandleNull => true;
+
+            public override int Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+            {
+                return reader.TokenType == JsonTokenType.Null ? 0 : reader.GetInt32();
+            }
+
+            public override void Write(Utf8JsonWriter writer, int value, JsonSerializerOptions options)
+            {
+                writer.WriteNumberValue(value);
+            }
         }
     }
 

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
@@ -124,6 +127,15 @@ public class DesktopTests : GameTest
         UntilShown("Label #Endurance \"11\"");
         UntilShown("Button #Slot2 \"\"");
         Assert.DoesNotContain("#ItemName", Screen);
+
+        // After the reloads, one click on a slot asks for its details once.
+        TextWriter stdout = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        Player.Click("Can İksiri");
+        Player.Settle();
+        Console.SetOut(stdout);
+        Assert.Single(Regex.Matches(log.ToString(), "Alınan eşya detayları"));
     }
 
     [Fact]

@@ -55,10 +55,18 @@ public class LoginTests : GameTest
         Player.Click("kayitOlButon");
         ShowError("Tüm alanlarýn doldurulmasý gereklidir!");
 
+        Fill("meslegi_yok", "gizli");
+        Player.Type("karakterAdiInput", "Mesleksiz");
+        Player.Click("kayitOlButon");
+        Player.Settle();
+        Assert.Contains("Label #errorMessage \"Tüm alanlarýn doldurulmasý gereklidir!\"", Screen);
+        Assert.Contains("#kayitOlButon", Screen);
+
         string username = Register();
         Player.Click("kayitOlSA");
         Fill(username, "başka");
         Player.Type("karakterAdiInput", "Diğer");
+        Player.Type("meslekDropdown", "Büyücü");
         Player.Click("kayitOlButon");
         ShowError("Bu kullanıcı adı zaten alınmış!");
         Assert.Contains("#kayitOlButon", Screen);

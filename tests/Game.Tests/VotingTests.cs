@@ -1,4 +1,6 @@
 using System;
+using Firebase;
+using Firebase.Database;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +31,8 @@ public class VotingTests : GameTest
         UntilShown("Label #value-text-2 \"1\"");
         Player.Click("option-text-2");
         UntilShown("Label #value-text-2 \"2\"");
+        var totalVotes = FirebaseDatabase.GetInstance(FirebaseApp.DefaultInstance).RootReference.Child("voting/votingHistory/questions/q1/totalVotes");
+        Assert.Equal(2L, totalVotes.GetValueAsync().Result.Value);
 
         Player.Click("Close");
         Player.Click("OpenVoteMenu");

@@ -42,6 +42,7 @@ public class InventoryScript : MonoBehaviour
 
     private void OnInventoryChanged()
     {
+        if (inventoryTab == null) return;
         _ = LoadInventoryItems();
     }
 
@@ -73,6 +74,10 @@ public class InventoryScript : MonoBehaviour
         for (int i = 0; i < 9; i++)
         {
             inventorySlots[i] = inventoryTab.Q<Button>($"Slot{i + 1}");
+
+            // Her slot için týklama olayý ekle
+            int slotIndex = i; // Lambda için local variable
+            inventorySlots[i].clicked += () => OnSlotClicked(slotIndex);
         }
 
         await LoadInventoryItems();
@@ -102,10 +107,6 @@ public class InventoryScript : MonoBehaviour
             {
                 inventorySlots[i].text = items[i].esya_adi;
                 slotItems[i] = items[i]; // Slot indeksini eþyayla eþleþtir
-
-                // Her slot için týklama olayý ekle
-                int slotIndex = i; // Lambda için local variable
-                inventorySlots[i].clicked += () => OnSlotClicked(slotIndex);
             }
         }
         else
@@ -289,14 +290,6 @@ public class InventoryScript : MonoBehaviour
                 
             if (success)
             {
-                // Bildirim göster
-                mainDesktop.ShowNotification($"{itemDetails.esya_adi} kullanıldı!", NotificationType.Success);
-
-                // Envanteri yenile
-                await LoadInventoryItems();
-
-                // Detay penceresini kapat
-                CloseDetailsWindow();
                 // StatsScript'i güncelle
                 StatsScript statsScript = FindAnyObjectByType<StatsScript>();
                 if (statsScript != null && statsScript.gameObject.activeInHierarchy)
@@ -342,10 +335,8 @@ public class InventoryScript : MonoBehaviour
         if (success)
         {
             Debug.Log($"{itemDetails.esya_adi} başarıyla kuşanıldı");
-            await LoadInventoryItems();
             CloseDetailsWindow();
             UpdateCharacterStats(updatedStats);
-            mainDesktop.ShowNotification($"{itemDetails.esya_adi} başarıyla kuşanıldı!", NotificationType.Success);
         }
         else
         {

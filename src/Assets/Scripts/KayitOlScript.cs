@@ -104,6 +104,7 @@ public class KayitOlScript : MonoBehaviour
         if (sifreInput != null)
         {
             sifreInput.isPasswordField = true;
+            sifreGizli = true;
         }
     }
 
@@ -130,7 +131,8 @@ public class KayitOlScript : MonoBehaviour
         if (string.IsNullOrEmpty(kullaniciAdi) ||
             string.IsNullOrEmpty(karakterAdi) ||
             string.IsNullOrEmpty(sifre) ||
-            string.IsNullOrEmpty(meslek))
+            string.IsNullOrEmpty(meslek) ||
+            !meslekDropdown.choices.Contains(meslek))
         {
             UIManager.Instance.ShowError("Tüm alanlarýn doldurulmasý gereklidir!");
             return;

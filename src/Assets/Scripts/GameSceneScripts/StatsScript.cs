@@ -61,6 +61,7 @@ public class StatsScript : MonoBehaviour
         SetupCloseButton(statsTab, "Close", () => CloseStatsTab());
 
         SetupStatButtons();
+        SetButtonsInteractable(false); // Statlar yüklenene kadar karakter ID'si bilinmez
 
         int userId = PlayerPrefs.GetInt("CurrentUserId", -1);
         if (userId != -1)

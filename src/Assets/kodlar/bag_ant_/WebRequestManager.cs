@@ -97,7 +97,7 @@ public class WebRequestManager : MonoBehaviour
         public int posta_id;
         public int gonderen_karakter_id;
         public int alici_karakter_id;
-        public int? esya_id;
+        public int esya_id;
         public string mesaj;
         public string gonderilme_tarihi;
         public int okundu;

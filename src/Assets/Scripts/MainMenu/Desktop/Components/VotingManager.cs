@@ -143,6 +143,10 @@ public class VotingManager : MonoBehaviour
     {
         if (voteTab != null)
         {
+            if (databaseReference != null)
+            {
+                databaseReference.Child("voting").ValueChanged -= HandleVoteDataChange;
+            }
             mainDesktop.Root.Remove(voteTab);
             mainDesktop.RemoveTaskbarIcon("VoteWindow");
             voteTab = null;
@@ -436,6 +440,8 @@ public class VotingManager : MonoBehaviour
 
     public void CastVote(int optionIndex)
     {
+        if (databaseReference == null) return;
+
         var votingRef = databaseReference.Child("voting");
         votingRef.Child("currentQuestionId").GetValueAsync().ContinueWith(task =>
         {
@@ -453,6 +459,7 @@ public class VotingManager : MonoBehaviour
             }
 
             string optionPath = $"questions/{currentQuestionId}/options/{optionIndex + 1}/value";
+            bool totalCounted = false; // İşlem yeniden denense de toplam bir kez artar
             
             votingRef.Child(optionPath).RunTransaction(mutableData =>
             {
@@ -468,18 +475,22 @@ public class VotingManager : MonoBehaviour
                     mutableData.Value = currentValue + 1;
 
                     // İlgili sorunun totalVotes değerini güncelle
-                    var totalVotesRef = databaseReference.Child($"votingHistory/questions/{currentQuestionId}/totalVotes");
-                    totalVotesRef.RunTransaction(totalVotesMutableData =>
+                    if (!totalCounted)
                     {
-                        int currentTotal = 0;
-                        if (totalVotesMutableData.Value != null)
+                        totalCounted = true;
+                        var totalVotesRef = votingRef.Child($"votingHistory/questions/{currentQuestionId}/totalVotes");
+                        totalVotesRef.RunTransaction(totalVotesMutableData =>
                         {
-                            currentTotal = Convert.ToInt32(totalVotesMutableData.Value);
-                        }
-                        
-                        totalVotesMutableData.Value = currentTotal + 1;
-                        return TransactionResult.Success(totalVotesMutableData);
-                    });
+                            int currentTotal = 0;
+                            if (totalVotesMutableData.Value != null)
+                            {
+                                currentTotal = Convert.ToInt32(totalVotesMutableData.Value);
+                            }
+                            
+                            totalVotesMutableData.Value = currentTotal + 1;
+                            return TransactionResult.Success(totalVotesMutableData);
+                        });
+                    }
                     
                     return TransactionResult.Success(mutableData);
                 }
