@@ -138,14 +138,6 @@ public class KayitOlScript : MonoBehaviour
             return;
         }
 
-        var postData = new Dictionary<string, string>
-        {
-            { "username", kullaniciAdi },
-            { "chrname", karakterAdi },
-            { "password", sifre },
-            { "meslek", meslek }
-        };
-
         // Kayýt isteðini gönder
         var (success, message) = await WebRequestManager.Instance.Register(kullaniciAdi, karakterAdi, sifre, meslek);
 
