@@ -59,7 +59,7 @@ public class LoginTests : GameTest
         Player.Type("karakterAdiInput", "Mesleksiz");
         Player.Click("kayitOlButon");
         Player.Settle();
-        Assert.Contains("Label #errorMessage \"Tüm alanlarýn doldurulmasý gereklidir!\"", Screen);
+        ShowError("Tüm alanlarýn doldurulmasý gereklidir!");
         Assert.Contains("#kayitOlButon", Screen);
 
         string username = Register();
